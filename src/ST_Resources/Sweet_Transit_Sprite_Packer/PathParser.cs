@@ -1,0 +1,150 @@
+using STVisual.DefReader;
+using STVisual.Utility;
+
+using System;
+
+namespace STSpritePacker
+{
+    /// <summary>
+    /// Parses path, to insert variable. 
+    /// Currently only used for settings as variables.
+    /// </summary>
+    internal class PathParser
+    {
+        /// <summary>
+        /// Gets absolute path, from relative path from defintion in working_path
+        /// </summary>
+        public static string[] GetPaths(string[] paths, string working_path, DefValueArray definition)
+        {
+            var result = new GrowArray<string>(8);
+            for (int i = 0; i < paths.Length; i++)
+            {
+                string[] new_paths = GetSubPaths(paths[i].TrimStart(), working_path, definition);
+                for (int j = 0; j < new_paths.Length; j++)
+                {
+                    result.Add(new_paths[j]);
+                }
+            }
+
+            return result.ToArray();
+        }
+
+        private static string GetLocalPath(string path, string working_path, DefValueArray definition)
+        {
+            if (path.StartsWith("\\\\"))
+            {
+                String[] sub_paths = path.Replace("\\\\", working_path + "\\").Split('\\');
+                path = "";
+                int stop_undo = int.MaxValue;
+                for (int i = 0; i < sub_paths.Length; i++)
+                {
+                    if (sub_paths[i] == "..") stop_undo = Math.Min(stop_undo - 1, i - 1);
+                }
+
+                for (int i = 0; i < sub_paths.Length; i++)
+                {
+                    if (sub_paths[i] != ".." && stop_undo > i)
+                    {
+                        path += sub_paths[i];
+                        if (i < sub_paths.Length - 1) path += "\\";
+                    }
+                    else if (sub_paths[i] == "..")
+                    {
+                        stop_undo = int.MaxValue;
+                    }
+                }
+            }
+
+            path = InsertVariables(path, definition);
+
+            return path;
+        }
+
+        private static string InsertVariables(string path, DefValueArray definition)
+        {
+            int index = -1;
+
+            string newPath = path;
+            for (int i = 0; i < path.Length; i++)
+            {
+                switch (path[i])
+                {
+                    case '<':
+                        if (index != -1)
+                        {
+                            throw new Exception("< does not close. Variables should be used like this <name>.");
+                        }
+                        index = i + 1;
+                        break;
+                    case '>':
+                        {
+                            if (index == -1)
+                            {
+                                throw new Exception("> closes but does not start. Variables should be used like this <name>.");
+                            }
+
+                            string key = path.Substring(index, i - index);
+                            string value = definition.GetString(key, null);
+                            if (value == null)
+                            {
+                                throw new Exception(key + " variable was not found.");
+                            }
+
+                            // Insert value into the string, replacing <name> with value
+                            newPath = newPath.Replace("<" + key + ">", value);
+                            index = -1;
+                        }
+                        break;
+                }
+            }
+
+            return newPath;
+        }
+
+        private static string[] GetSubPaths(string path, string working_path, DefValueArray definition)
+        {
+            var paths = new GrowArray<string>(1);
+            path = GetLocalPath(path, working_path, definition);
+
+            int start = -1;
+            int first_color = 0;
+            int last_color = 0;
+            for (int i = path.Length - 1; i > 0; i--)
+            {
+                if (char.IsDigit(path[i]))
+                {
+                    start = i;
+                    last_color = Math.Max(last_color, i);
+                }
+                else if (path[i] == '|' && start != -1)
+                {
+                    first_color = i;
+                }
+                else if (start != -1)
+                {
+                    break;
+                }
+            }
+
+            if (start == -1 || first_color == 0)
+            {
+                paths.Add(path);
+            }
+            else
+            {
+                string old_value = path.Substring(start, last_color - start + 1);
+                int start_color = EquationParser.GetInt(path.Substring(start, first_color - start));
+                int end_color = EquationParser.GetInt(path.Substring(first_color + 1, last_color - first_color));
+
+                int padding = first_color - start;
+
+                for (; start_color <= end_color; start_color++)
+                {
+                    paths.Add(path.Replace(old_value, start_color.ToString().PadLeft(padding, '0')));
+                }
+            }
+
+            return paths.ToArray();
+        }
+    }
+}

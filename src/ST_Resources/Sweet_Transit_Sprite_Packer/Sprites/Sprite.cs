@@ -1,0 +1,79 @@
+using STVisual.Utility;
+using STVisual.Threading;
+
+using SixLabors.ImageSharp;
+using STSpritePacker.ST;
+using STVisual.DefReader;
+using System;
+using System.IO;
+
+namespace STSpritePacker.Sprites
+{
+    public class Sprite
+    {
+        private string path;
+
+        public Texture Texture { get; private set; }
+        public Rectangle Bounds { get; private set; }
+        public PointF Offset { get; private set; }
+        public float Size { get; private set; }
+
+        private Sprite(string path, float size)
+        {
+            this.path = path;
+            Size = size;
+        }
+
+        private static GrowArray<Sprite> loaded_sprites = new GrowArray<Sprite>(8);
+        public static Sprite Get(string path, int alpha_threshold, DefValueArray definition, ThreadWorkers workers)
+        {
+            Sprite _sprite = null;
+            float size = 1;
+            if (definition.GetBool("resize", false))
+            {
+                size = definition.GetFloat("resize_size", 1);
+            }
+
+            lock (loaded_sprites)
+            {
+                for (int i = 0; i < loaded_sprites.Count; i++)
+                {
+                    if (loaded_sprites[i].path == path && loaded_sprites[i].Size == size)
+                    {
+                        return loaded_sprites[i];
+                    }
+                }
+                _sprite = new Sprite(path, size);
+                loaded_sprites.Add(_sprite);
+            }
+
+            workers.tasks.Add(delegate ()
+            {
+                _sprite.Load(alpha_threshold, definition);
+            });
+
+            return _sprite;
+        }
+
+        private void Load(int alpha_threshold, DefValueArray definition)
+        {
+            try
+            {
+                Texture = new Texture(path, definition);
+
+                Texture.Crop(alpha_threshold);
+
+                Bounds = (Rectangle)Texture.Content;
+                Offset = Texture.Offset + definition.GetPointF("offset", PointF.Empty);
+            }
+            catch (FileNotFoundException)
+            {
+                lock (definition.Parent) Console.WriteLine("File was not found " + path);
+            }
+            catch (SixLabors.ImageSharp.ImageFormatException)
+            {
+                lock (definition.Parent) Console.WriteLine("File is invalid " + path);
+            }
+        }
+    }
+}
