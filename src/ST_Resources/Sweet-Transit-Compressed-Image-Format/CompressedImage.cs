@@ -67,7 +67,7 @@ namespace Sweet_Transit.GameData
             byte[] data = new byte[output_scale.X * output_scale.Y * 4];
 
             byte[] buffer = new byte[block_size.X * block_size.Y * 4];
-            byte[] buffer_compressed = new byte[buffer.Length];
+            byte[] buffer_compressed = new byte[LZ4Codec.MaximumOutputLength(buffer.Length)];
             switch (downscale)
             {
                 case 1:
@@ -156,7 +156,7 @@ namespace Sweet_Transit.GameData
             var data = new byte[16][];
             Point block_size = new Point(Original_scale.X / 4, Original_scale.Y / 4);
             byte[] buffer = new byte[block_size.X * block_size.Y * 4];
-            byte[] buffer_compressed = new byte[buffer.Length];
+            byte[] buffer_compressed = new byte[LZ4Codec.MaximumOutputLength(buffer.Length)];
             for (int i = 0; i < 16; i++)
             {
                 int _x = i % 4, _y = i / 4;
