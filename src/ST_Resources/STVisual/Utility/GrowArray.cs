@@ -28,10 +28,6 @@ namespace STVisual.Utility
             {
                 return items[index];
             }
-            set
-            {
-                items[index] = value;
-            }
         }
 
         public void Add(T item)
