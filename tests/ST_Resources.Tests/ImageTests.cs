@@ -7,6 +7,7 @@ using Sweet_Transit.GameData;
 using System;
 using System.IO;
 using System.Runtime.InteropServices;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace ST_Resources.Tests
@@ -40,6 +41,10 @@ namespace ST_Resources.Tests
                 Rgba32 color = colors[i % 4 * 2 + i / 4 * 16];
                 Assert.Equal(new byte[] { color.R, color.G, color.B, color.A }, half.Data.AsSpan(i * 4, 4).ToArray());
             }
+
+            // A missing file throws instead of being waited for
+            Task missing = Task.Run(() => MainOperations.DecompressRSW(Path.Combine(folder, "missing.rsw")));
+            Assert.IsType<FileNotFoundException>(Assert.Throws<AggregateException>(() => missing.Wait(TimeSpan.FromSeconds(10))).InnerException);
         }
 
         [Fact]

@@ -81,13 +81,19 @@ namespace ST_Resources.Tests
             RunTask(folder,
                 "scale = 0.5;\n" +
                 "Atlas\n{\n    input = <dir>/f_1|3.png;\n    output = <dir>/atlas;\n    alpha_threshold = 0;\n    offset = 1.5, -2;\n}\n" +
-                "Sheet\n{\n    pack = SpriteSheet;\n    input = <dir>/s_1|4.png;\n    output = <dir>/sheet;\n    variations = 2;\n}\n");
+                "Sheet\n{\n    pack = SpriteSheet;\n    input = <dir>/s_1|4.png;\n    output = <dir>/sheet;\n    variations = 2;\n}\n" +
+                "Whole\n{\n    input = <dir>/f_1.png;\n    output = <dir>/whole;\n}\n");
 
             float[][] atlas = CheckInfo(Path.Combine(folder, "atlas.stsi"), Path.Combine(folder, "atlas.png"), 3, 1, frames);
             for (int i = 0; i < 3; i++)
             {
                 Assert.Equal(new float[] { 1 - (6 + 4 * i) / 2f + 1.5f, 1 - (12 - 2 * i) / 2f - 2 }, atlas[i][2..]);
             }
+
+            // The same file without alpha_threshold and offset is not the Atlas's cropped sprite
+            float[][] whole = CheckInfo(Path.Combine(folder, "whole.stsi"), Path.Combine(folder, "whole.png"), 1, 1,
+                new[] { TestFiles.ReadPng(Path.Combine(folder, "f_1.png"), out _) });
+            Assert.Equal(new float[] { -3, -6 }, whole[0][2..]);
 
             float[][] sheet = CheckInfo(Path.Combine(folder, "sheet.stsi"), Path.Combine(folder, "sheet.png"), 2, 2, cells);
             for (int i = 0; i < 4; i++)
@@ -120,8 +126,8 @@ namespace ST_Resources.Tests
         public void GetPathsResolvesRelativePathsRangesAndVariables()
         {
             DefValueArray settings = new DefValueArray();
-            Assert.Equal(new[] { "/work\\a.png", "/d/frame_09.png", "/d/frame_10.png" },
-                PathParser.GetPaths(new[] { "\\\\sprites\\..\\a.png", " /d/frame_09|10.png" }, "/work", settings));
+            Assert.Equal(new[] { "/work\\a.png", "/work\\b\\d.png", "/d/frame_09.png", "/d/frame_10.png" },
+                PathParser.GetPaths(new[] { "\\\\sprites\\..\\a.png", "\\\\a\\..\\b\\c\\..\\d.png", " /d/frame_09|10.png" }, "/work", settings));
 
             Exception exception = Assert.ThrowsAny<Exception>(() => PathParser.GetPaths(new[] { "<dir>/a.png" }, "/work", settings));
             Assert.Contains("dir variable was not found", exception.Message);

@@ -33,7 +33,7 @@ namespace Sweet_Transit.GameData
                 {
                     stream = File.Open(path, FileMode.Open);
                 }
-                catch (IOException)
+                catch (IOException e) when (e is not FileNotFoundException and not DirectoryNotFoundException)
                 {
                     Thread.Sleep(1);
                 }

@@ -35,22 +35,24 @@ namespace STSpritePacker
             {
                 String[] sub_paths = path.Replace("\\\\", working_path + "\\").Split('\\');
                 path = "";
-                int stop_undo = int.MaxValue;
-                for (int i = 0; i < sub_paths.Length; i++)
+                // Each .. drops the closest directory before it that is not dropped yet, by marking it .. too
+                int stop_undo = 0;
+                for (int i = sub_paths.Length - 1; i >= 0; i--)
                 {
-                    if (sub_paths[i] == "..") stop_undo = Math.Min(stop_undo - 1, i - 1);
+                    if (sub_paths[i] == "..") stop_undo++;
+                    else if (stop_undo > 0)
+                    {
+                        sub_paths[i] = "..";
+                        stop_undo--;
+                    }
                 }
 
                 for (int i = 0; i < sub_paths.Length; i++)
                 {
-                    if (sub_paths[i] != ".." && stop_undo > i)
+                    if (sub_paths[i] != "..")
                     {
                         path += sub_paths[i];
                         if (i < sub_paths.Length - 1) path += "\\";
-                    }
-                    else if (sub_paths[i] == "..")
-                    {
-                        stop_undo = int.MaxValue;
                     }
                 }
             }

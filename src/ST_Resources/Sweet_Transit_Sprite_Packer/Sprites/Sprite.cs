@@ -12,16 +12,20 @@ namespace STSpritePacker.Sprites
     public class Sprite
     {
         private string path;
+        private int alpha_threshold;
+        private DefValueArray definition;
 
         public Texture Texture { get; private set; }
         public Rectangle Bounds { get; private set; }
         public PointF Offset { get; private set; }
         public float Size { get; private set; }
 
-        private Sprite(string path, float size)
+        private Sprite(string path, float size, int alpha_threshold, DefValueArray definition)
         {
             this.path = path;
             Size = size;
+            this.alpha_threshold = alpha_threshold;
+            this.definition = definition;
         }
 
         private static GrowArray<Sprite> loaded_sprites = new GrowArray<Sprite>(8);
@@ -38,12 +42,14 @@ namespace STSpritePacker.Sprites
             {
                 for (int i = 0; i < loaded_sprites.Count; i++)
                 {
-                    if (loaded_sprites[i].path == path && loaded_sprites[i].Size == size)
+                    if (loaded_sprites[i].path == path && loaded_sprites[i].Size == size && loaded_sprites[i].alpha_threshold == alpha_threshold
+                        && loaded_sprites[i].definition.GetPointF("offset", PointF.Empty) == definition.GetPointF("offset", PointF.Empty)
+                        && loaded_sprites[i].definition.GetString("resize_sampler", "") == definition.GetString("resize_sampler", ""))
                     {
                         return loaded_sprites[i];
                     }
                 }
-                _sprite = new Sprite(path, size);
+                _sprite = new Sprite(path, size, alpha_threshold, definition);
                 loaded_sprites.Add(_sprite);
             }
 
