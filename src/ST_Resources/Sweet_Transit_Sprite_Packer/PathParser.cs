@@ -109,18 +109,18 @@ namespace STSpritePacker
             path = GetLocalPath(path, working_path, definition);
 
             int start = -1;
-            int first_color = 0;
-            int last_color = 0;
+            int separator = 0;
+            int end = 0;
             for (int i = path.Length - 1; i > 0; i--)
             {
                 if (char.IsDigit(path[i]))
                 {
                     start = i;
-                    last_color = Math.Max(last_color, i);
+                    end = Math.Max(end, i);
                 }
                 else if (path[i] == '|' && start != -1)
                 {
-                    first_color = i;
+                    separator = i;
                 }
                 else if (start != -1)
                 {
@@ -128,21 +128,21 @@ namespace STSpritePacker
                 }
             }
 
-            if (start == -1 || first_color == 0)
+            if (start == -1 || separator == 0)
             {
                 paths.Add(path);
             }
             else
             {
-                string old_value = path.Substring(start, last_color - start + 1);
-                int start_color = EquationParser.GetInt(path.Substring(start, first_color - start));
-                int end_color = EquationParser.GetInt(path.Substring(first_color + 1, last_color - first_color));
+                string old_value = path.Substring(start, end - start + 1);
+                int first_number = EquationParser.GetInt(path.Substring(start, separator - start));
+                int last_number = EquationParser.GetInt(path.Substring(separator + 1, end - separator));
 
-                int padding = first_color - start;
+                int padding = separator - start;
 
-                for (; start_color <= end_color; start_color++)
+                for (; first_number <= last_number; first_number++)
                 {
-                    paths.Add(path.Replace(old_value, start_color.ToString().PadLeft(padding, '0')));
+                    paths.Add(path.Replace(old_value, first_number.ToString().PadLeft(padding, '0')));
                 }
             }
 
