@@ -76,7 +76,7 @@ namespace STSpritePacker.Sprites
             {
                 lock (definition.Parent) Console.WriteLine("File was not found " + path);
             }
-            catch (SixLabors.ImageSharp.ImageFormatException)
+            catch (ImageFormatException)
             {
                 lock (definition.Parent) Console.WriteLine("File is invalid " + path);
             }

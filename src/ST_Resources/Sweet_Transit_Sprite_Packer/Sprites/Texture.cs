@@ -14,22 +14,22 @@ namespace STSpritePacker.Sprites
             {
                 if (definition.GetBool("resize", false))
                 {
-                    SixLabors.ImageSharp.Processing.ResizeOptions options = new SixLabors.ImageSharp.Processing.ResizeOptions();
+                    ResizeOptions options = new ResizeOptions();
                     float size = definition.GetFloat("resize_size", 1f);
-                    options.Size = new SixLabors.ImageSharp.Size((int)(image.Width * size), (int)(image.Height * size));
+                    options.Size = new Size((int)(image.Width * size), (int)(image.Height * size));
                     switch (definition.GetString("resize_sampler", ""))
                     {
                         case "NearestNeighbor":
-                            options.Sampler = SixLabors.ImageSharp.Processing.KnownResamplers.NearestNeighbor;
+                            options.Sampler = KnownResamplers.NearestNeighbor;
                             break;
                         case "Bicubic":
-                            options.Sampler = SixLabors.ImageSharp.Processing.KnownResamplers.Bicubic;
+                            options.Sampler = KnownResamplers.Bicubic;
                             break;
                         case "MitchellNetravali":
-                            options.Sampler = SixLabors.ImageSharp.Processing.KnownResamplers.MitchellNetravali;
+                            options.Sampler = KnownResamplers.MitchellNetravali;
                             break;
                         default:
-                            options.Sampler = SixLabors.ImageSharp.Processing.KnownResamplers.Box;
+                            options.Sampler = KnownResamplers.Box;
                             break;
                     }
 
