@@ -55,11 +55,9 @@ namespace STSpritePacker
             int height = reader;
             int length = reader;
 
-            byte[] temp = new byte[width * height * 4];
+            byte[] data = LZ4Codec.Decode(reader.GetData(), reader.pos, length, width * height * 4);
 
-            temp = LZ4Codec.Decode(reader.GetData(), reader.pos, length, temp.Length);
-
-            var colors = MemoryMarshal.Cast<byte, Rgba32>(temp);
+            var colors = MemoryMarshal.Cast<byte, Rgba32>(data);
 
             Texture t = new Texture(width, height, colors.ToArray());
             t.Save(path.Replace(".rsu", ".png"));
