@@ -92,7 +92,7 @@ namespace Sweet_Transit.GameData
         }
 
         private static void Load(int i, Span<int> offsets, FileStream stream, int start, byte[] buffer, byte[] buffer_compressed, byte[] data,
-            int jump, int _x, int _y, Point image_size, Point size)
+            int jump, int offset_x, int offset_y, Point image_size, Point block_size)
         {
 
             stream.Position = offsets[i] + start;
@@ -109,12 +109,12 @@ namespace Sweet_Transit.GameData
             stream.Read(buffer_compressed, 0, length);
             LZ4Codec.Decode(buffer_compressed, 0, length, buffer, 0, buffer.Length, false);
 
-            for (int x = 0; x < size.X; x++)
+            for (int x = 0; x < block_size.X; x++)
             {
-                for (int y = 0; y < size.Y; y++)
+                for (int y = 0; y < block_size.Y; y++)
                 {
-                    int j = (x + y * size.X) * 4;
-                    int i_n = ((x * jump + _x + (y * jump + _y) * image_size.X)) * 4;
+                    int j = (x + y * block_size.X) * 4;
+                    int i_n = (x * jump + offset_x + (y * jump + offset_y) * image_size.X) * 4;
                     data[i_n] = buffer[j];
                     data[i_n + 1] = buffer[j + 1];
                     data[i_n + 2] = buffer[j + 2];
@@ -159,12 +159,12 @@ namespace Sweet_Transit.GameData
             byte[] buffer_compressed = new byte[LZ4Codec.MaximumOutputLength(buffer.Length)];
             for (int i = 0; i < 16; i++)
             {
-                int _x = i % 4, _y = i / 4;
+                int offset_x = i % 4, offset_y = i / 4;
                 for (int x = 0; x < block_size.X; x++)
                 {
                     for (int y = 0; y < block_size.Y; y++)
                     {
-                        int i_n = ((x * 4 + _x + (y * 4 + _y) * Original_scale.X)) * 4;
+                        int i_n = (x * 4 + offset_x + (y * 4 + offset_y) * Original_scale.X) * 4;
                         int j = (x + y * block_size.X) * 4;
                         buffer[j] = Data[i_n];
                         buffer[j + 1] = Data[i_n + 1];
@@ -189,14 +189,14 @@ namespace Sweet_Transit.GameData
             Premultiply(Data);
         }
 
-        public static void Premultiply(byte[] _bytes)
+        public static void Premultiply(byte[] bytes)
         {
-            for (int i = 0; i < _bytes.Length; i += 4)
+            for (int i = 0; i < bytes.Length; i += 4)
             {
-                float multi = _bytes[i + 3] / 255f;
-                _bytes[i] = (byte)(_bytes[i] * multi);
-                _bytes[i + 1] = (byte)(_bytes[i + 1] * multi);
-                _bytes[i + 2] = (byte)(_bytes[i + 2] * multi);
+                float multi = bytes[i + 3] / 255f;
+                bytes[i] = (byte)(bytes[i] * multi);
+                bytes[i + 1] = (byte)(bytes[i + 1] * multi);
+                bytes[i + 2] = (byte)(bytes[i + 2] * multi);
             }
         }
 

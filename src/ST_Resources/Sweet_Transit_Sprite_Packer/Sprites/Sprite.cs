@@ -31,7 +31,7 @@ namespace STSpritePacker.Sprites
         private static GrowArray<Sprite> loaded_sprites = new GrowArray<Sprite>(8);
         public static Sprite Get(string path, int alpha_threshold, DefValueArray definition, ThreadWorkers workers)
         {
-            Sprite _sprite = null;
+            Sprite sprite = null;
             float size = 1;
             if (definition.GetBool("resize", false))
             {
@@ -49,16 +49,16 @@ namespace STSpritePacker.Sprites
                         return loaded_sprites[i];
                     }
                 }
-                _sprite = new Sprite(path, size, alpha_threshold, definition);
-                loaded_sprites.Add(_sprite);
+                sprite = new Sprite(path, size, alpha_threshold, definition);
+                loaded_sprites.Add(sprite);
             }
 
             workers.tasks.Add(delegate ()
             {
-                _sprite.Load(alpha_threshold, definition);
+                sprite.Load(alpha_threshold, definition);
             });
 
-            return _sprite;
+            return sprite;
         }
 
         private void Load(int alpha_threshold, DefValueArray definition)
